@@ -40,7 +40,7 @@ namespace MELDEREL.Graphics {
             GL.GetInteger(GetPName.MaxTextureBufferSize, out maxTextureBufferSize);
             // This value comes from the anisotropic filtering extension; on hardware without it
             // the query does not return a valid limit.
-            GL.GetFloat(GetPName.MaxTextureMaxAnisotropyExt, out maxTextureAnisotropy);
+            GL.GetFloat((GetPName)ExtTextureFilterAnisotropic.MaxTextureMaxAnisotropyExt, out maxTextureAnisotropy);
             GL.GetInteger(GetPName.MaxDrawBuffers, out maxDrawBuffers);
             GL.GetInteger(GetPName.MaxVertexAttribs, out maxVertexAttribs);
         }

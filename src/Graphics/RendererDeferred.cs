@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MELDEREL.Core;
-using MELDEREL.Core.Content;
 using MELDEREL.Core.Extensions;
 using MELDEREL.Core.Maths;
 using MELDEREL.Graphics.Buffers;
@@ -11,7 +10,6 @@ using MELDEREL.Graphics.Lights;
 using MELDEREL.Graphics.Materials;
 using MELDEREL.Graphics.Models;
 using MELDEREL.Graphics.Shaders;
-using MELDEREL.Graphics.Shaders.Standards;
 using MELDEREL.Graphics.Textures;
 using MELDEREL.Graphics.Vertices;
 using OpenTK;
@@ -94,9 +92,9 @@ namespace MELDEREL.Graphics
 				// Both buffers are Rgba16f so lighting results can exceed 1.0 before the final
 				// copy.
 				var intermediateBuffer = GraphicsManager.Colorbuffer.Acquire(
-					Viewport.Width, Viewport.Height, InternalFormat.Rgba16f);
+					Viewport.Width, Viewport.Height, (InternalFormat)PixelInternalFormat.Rgba16f);
 				var secondaryBuffer = GraphicsManager.Colorbuffer.Acquire(
-					Viewport.Width, Viewport.Height, InternalFormat.Rgba16f);
+					Viewport.Width, Viewport.Height, (InternalFormat)PixelInternalFormat.Rgba16f);
 
 				// Light Pass
 				BindColorBufferForWrite(intermediateBuffer);

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MELDEREL.Core;
-using MELDEREL.Core.Content;
 using MELDEREL.Core.Extensions;
 using MELDEREL.Core.Maths;
 using MELDEREL.Graphics.Buffers;
@@ -10,7 +9,6 @@ using MELDEREL.Graphics.Lights;
 using MELDEREL.Graphics.Materials;
 using MELDEREL.Graphics.Models;
 using MELDEREL.Graphics.Shaders;
-using MELDEREL.Graphics.Shaders.Standards;
 using MELDEREL.Graphics.Textures;
 using MELDEREL.Graphics.Vertices;
 using OpenTK;

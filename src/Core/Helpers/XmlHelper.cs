@@ -8,19 +8,19 @@ namespace MELDEREL.Core.Helpers
 {
     public static class XmlHelper
     {
-        public static Vector2 GetVector2(XElement element, string x = "x", string y = "y")
+        public static Vector2 GetVector2(this XElement element, string x = "x", string y = "y")
         {
             // A missing or unparsable attribute yields 0 for that component. Only a null element
             // throws.
             return new Vector2(element.Attribute(x).Value<float>(), element.Attribute(y).Value<float>());
         }
 
-        public static Vector3 GetVector3(XElement element, string x = "x", string y = "y", string z = "z")
+        public static Vector3 GetVector3(this XElement element, string x = "x", string y = "y", string z = "z")
         {
             return new Vector3(element.Attribute(x).Value<float>(), element.Attribute(y).Value<float>(), element.Attribute(z).Value<float>());
         }
 
-        public static Vector4 GetVector4(XElement element, string x = "x", string y = "y", string z = "z", string w = "w")
+        public static Vector4 GetVector4(this XElement element, string x = "x", string y = "y", string z = "z", string w = "w")
         {
             return new Vector4(element.Attribute(x).Value<float>(), element.Attribute(y).Value<float>(), element.Attribute(z).Value<float>(), element.Attribute(w).Value<float>());
         }

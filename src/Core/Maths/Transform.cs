@@ -40,8 +40,9 @@ namespace MELDEREL.Core.Maths
 
         if (this.Parent != null)
         {
-          // Parent first, so the local transform is expressed in the parent's space.
-          result = this.Parent.Matrix * result;
+          // OpenTK multiplies row vectors, so the local transform comes first and the parent's
+          // follows: the local transform is expressed in the parent's space.
+          result = result * this.Parent.Matrix;
         }
 
         return result;
@@ -79,8 +80,8 @@ namespace MELDEREL.Core.Maths
 
         if (this.Parent != null)
         {
-          // The order multiplies local by parent, opposite to the matrix order in Matrix.
-          result = result * this.Parent.Rotation;
+          // Parent times local turns by the local rotation first, as Matrix does.
+          result = this.Parent.Rotation * result;
         }
 
         return result;
@@ -92,7 +93,7 @@ namespace MELDEREL.Core.Maths
         if (this.Parent != null)
         {
           // The inverse of Rotation's get. After setting, Rotation returns the given value.
-          this.LocalRotation = this.LocalRotation * Quaternion.Invert(this.Parent.Rotation);
+          this.LocalRotation = Quaternion.Invert(this.Parent.Rotation) * this.LocalRotation;
         }
       }
     }

@@ -118,7 +118,8 @@ namespace MELDEREL.Core.Resources
       }
       else
       {
-        // If resource is in our list, let's return it
+        // If resource is in our list, count the new holder and return it
+        tracker.RefCount++;
         return tracker.Resource;
       }
     }

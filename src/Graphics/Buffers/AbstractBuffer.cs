@@ -45,7 +45,7 @@ namespace MELDEREL.Graphics.Buffers
       get
       {
         int accessKind;
-        GL.Ext.GetNamedBufferParameter(this.Handle, ExtDirectStateAccess.BufferAccess, out accessKind);
+        GL.Ext.GetNamedBufferParameter(this.Handle, (ExtDirectStateAccess)BufferParameterName.BufferAccess, out accessKind);
         return (BufferAccess)accessKind;
       }
     }

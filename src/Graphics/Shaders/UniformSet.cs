@@ -4,7 +4,6 @@ using System.Linq;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using MELDEREL.Core;
-using MELDEREL.Core.Content;
 using MELDEREL.Graphics.Materials;
 using MELDEREL.Graphics.Textures;
 

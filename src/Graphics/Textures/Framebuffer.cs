@@ -23,7 +23,7 @@ namespace MELDEREL.Graphics.Textures
         /// <summary>
         /// The status is asked of the driver on each read; nothing is cached.
         /// </summary>
-        public FramebufferErrorCode Status { get { return GL.Ext.CheckNamedFramebufferStatus( Handle, Target ); } }
+        public FramebufferErrorCode Status { get { return (FramebufferErrorCode)GL.Ext.CheckNamedFramebufferStatus( Handle, Target ); } }
 
         public Dictionary<FramebufferAttachment, object> Attachments { get; private set; }
 

@@ -63,28 +63,28 @@ namespace MELDEREL.Graphics.Textures
         private bool Create()
         {
             // Colour 1 is 32-bit float per channel; the other three are 16-bit float.
-            Color1 = new Texture2D( Width, Height, InternalFormat.Rgba32f, 0, PixelFormat.Rgba, PixelType.Byte );
+            Color1 = new Texture2D( Width, Height, (InternalFormat)PixelInternalFormat.Rgba32f, 0, PixelFormat.Rgba, PixelType.Byte );
             Color1.MagFilter = TextureMagFilter.Nearest;
             Color1.MinFilter = TextureMinFilter.Nearest;
             Color1.WrapModeS = TextureWrapMode.Clamp;
             Color1.WrapModeT = TextureWrapMode.Clamp;
-            Color2 = new Texture2D( Width, Height, InternalFormat.Rgba16f, 0, PixelFormat.Rgba, PixelType.Byte );
+            Color2 = new Texture2D( Width, Height, (InternalFormat)PixelInternalFormat.Rgba16f, 0, PixelFormat.Rgba, PixelType.Byte );
             Color2.MagFilter = TextureMagFilter.Nearest;
             Color2.MinFilter = TextureMinFilter.Nearest;
             Color2.WrapModeS = TextureWrapMode.Clamp;
             Color2.WrapModeT = TextureWrapMode.Clamp;
-            Color3 = new Texture2D( Width, Height, InternalFormat.Rgba16f, 0, PixelFormat.Rgba, PixelType.Byte );
+            Color3 = new Texture2D( Width, Height, (InternalFormat)PixelInternalFormat.Rgba16f, 0, PixelFormat.Rgba, PixelType.Byte );
             Color3.MagFilter = TextureMagFilter.Nearest;
             Color3.MinFilter = TextureMinFilter.Nearest;
             Color3.WrapModeS = TextureWrapMode.Clamp;
             Color3.WrapModeT = TextureWrapMode.Clamp;
-            Color4 = new Texture2D( Width, Height, InternalFormat.Rgba16f, 0, PixelFormat.Rgba, PixelType.Byte );
+            Color4 = new Texture2D( Width, Height, (InternalFormat)PixelInternalFormat.Rgba16f, 0, PixelFormat.Rgba, PixelType.Byte );
             Color4.MagFilter = TextureMagFilter.Nearest;
             Color4.MinFilter = TextureMinFilter.Nearest;
             Color4.WrapModeS = TextureWrapMode.Clamp;
             Color4.WrapModeT = TextureWrapMode.Clamp;
             // Depth is a separate 32-bit depth texture, so later passes can sample it.
-            Depth = new Texture2D( Width, Height, InternalFormat.DepthComponent32, 0, PixelFormat.DepthComponent, PixelType.Int );
+            Depth = new Texture2D( Width, Height, (InternalFormat)PixelInternalFormat.DepthComponent32, 0, PixelFormat.DepthComponent, PixelType.Int );
             Depth.MagFilter = TextureMagFilter.Nearest;
             Depth.MinFilter = TextureMinFilter.Nearest;
             Depth.WrapModeS = TextureWrapMode.Clamp;
