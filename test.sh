@@ -8,7 +8,7 @@ packages="$(dotnet nuget locals global-packages --list | sed 's/^global-packages
 cd tests/MELDEREL.Tests/bin/Debug/net48
 set +e
 xvfb-run -a -s "-screen 0 1024x768x24" mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
-  MELDEREL.Tests.dll -noshadow | tee /tmp/melderel-tests.log
+  MELDEREL.Tests.dll -noshadow -appdomains denied | tee /tmp/melderel-tests.log
 status=${PIPESTATUS[0]}
 set -e
 summary="$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' /tmp/melderel-tests.log | tail -1)"

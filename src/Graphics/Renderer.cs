@@ -78,8 +78,8 @@ namespace MELDEREL.Graphics
             //Ambient Light
             UAmbientLight = new AmbientLightInfo();
             UAmbientLight.UniformSet = new UniformSet(
-                UAmbientLight.Sky = new Uniform<Vector3>("uAmbientLight.Ground"),
-                UAmbientLight.Ground = new Uniform<Vector3>("uAmbientLight.Sky"),
+                UAmbientLight.Sky = new Uniform<Vector3>("uAmbientLight.Sky"),
+                UAmbientLight.Ground = new Uniform<Vector3>("uAmbientLight.Ground"),
                 UAmbientLight.Up = new Uniform<Vector3>("uAmbientLight.Up")
                 );
 

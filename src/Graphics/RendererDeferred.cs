@@ -133,9 +133,9 @@ namespace MELDEREL.Graphics
 
 				// Clean up
 				CameraUnbind();
-				// Only intermediateBuffer is released here; secondaryBuffer is acquired every
-				// iteration but never released.
+				// Both buffers go back to the pool, so the next frame reuses them.
 				GraphicsManager.Colorbuffer.Release(intermediateBuffer);
+				GraphicsManager.Colorbuffer.Release(secondaryBuffer);
 			}
 
 			// Called once after all cameras.

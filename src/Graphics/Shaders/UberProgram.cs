@@ -157,12 +157,14 @@ namespace MELDEREL.Graphics.Shaders
 
 			try
 			{
-				// Each shader's code begins with the option defines, then the stage define, then
-				// the source text.
+				// Each shader's code begins with the source's own #version line, which must stay
+				// first, then the option defines, then the stage define, then the rest of the source.
 				foreach (var shaderDescription in Sources)
 				{
 					var type = shaderDescription.Key;
-					var code = optionsBlock + TypeToMacroBlock(type) + shaderDescription.Value;
+					var source = shaderDescription.Value.TrimStart();
+					var version = source.StartsWith("#version") ? source.Substring(0, source.IndexOf('\n') + 1) : "";
+					var code = version + optionsBlock + TypeToMacroBlock(type) + source.Substring(version.Length);
 					var shader = new Shader(type, code);
 
 					if (!shader.IsCompiled)

@@ -1,0 +1,1 @@
+vec4 Included() { return vec4(1.0); }
