@@ -17,7 +17,7 @@ namespace MELDEREL.Tests
         [Fact]
         public void TheProgramsSceneIsLitOverTheClearColour()
         {
-            Window.Load();
+            Window.LoadScene();
             Window.Frame(0.1);
             var lit = ReadWindow();
             Assert.True(IsGray(lit, 0), "the background is the camera's gray: " + lit[0] + " " + lit[1] + " " + lit[2]);
@@ -38,7 +38,7 @@ namespace MELDEREL.Tests
             var dark = ReadWindow();
             Assert.True(IsGray(dark, 0));
             Assert.True(model.Average(i => dark[i] + dark[i + 1] + dark[i + 2]) < 10, "without lights the model is dark");
-            Window.Unload();
+            Window.UnloadScene();
         }
     }
 }

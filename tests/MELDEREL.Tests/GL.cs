@@ -18,9 +18,9 @@ namespace MELDEREL.Tests
     /// </summary>
     public class TestApplication : Application
     {
-        public void Load() { OnLoad(EventArgs.Empty); }
+        public void LoadScene() { OnLoad(EventArgs.Empty); }
         public void Frame(double seconds) { OnRenderFrame(new FrameEventArgs(seconds)); }
-        public void Unload() { OnUnload(EventArgs.Empty); }
+        public void UnloadScene() { OnUnload(EventArgs.Empty); }
         public T Field<T>(string name)
         {
             return (T)typeof(Application).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);

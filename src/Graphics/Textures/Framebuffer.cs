@@ -111,9 +111,8 @@ namespace MELDEREL.Graphics.Textures
             // The handle is replaced with a fresh empty framebuffer, not left deleted.
             GL.DeleteFramebuffer( Handle );
             Handle = GL.GenFramebuffer();
-            // Clear removes every key, so later Attach or Dettach indexing on this framebuffer
-            // throws KeyNotFoundException.
-            Attachments.Clear();
+            // Every attachment point is emptied but kept as a key, so the caller can attach again.
+            Attachments = EnumHelper.CreateDictionary<FramebufferAttachment, object>( null );
         }
         
         public void Realize()
