@@ -11,7 +11,7 @@ namespace MELDEREL.Tests
     {
         static bool IsGray(byte[] pixels, int i)
         {
-            return pixels.Skip(i).Take(3).All(c => c >= 126 && c <= 130);
+            return Enumerable.Range(i, 3).All(c => pixels[c] >= 126 && pixels[c] <= 130);
         }
 
         [Fact]

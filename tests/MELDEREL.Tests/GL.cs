@@ -69,11 +69,11 @@ namespace MELDEREL.Tests
             return pixels;
         }
 
-        protected static int LiveResources<T>()
+        protected static int LiveResources<T>() where T : GraphicsResource
         {
             var resources = (HashSet<GraphicsResource>)typeof(GraphicsManager)
                 .GetField("Resources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return resources.OfType<T>().Count(r => !((GraphicsResource)(object)r).Disposed);
+            return resources.OfType<T>().Count(r => !r.Disposed);
         }
     }
 }

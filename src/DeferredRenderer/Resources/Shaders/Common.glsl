@@ -48,17 +48,13 @@ vec3 ShadeLights(vec3 position, vec3 normal, vec3 albedo)
 	vec3 result = vec3(0.0);
 	for (int i = 0; i < uNumLights; i++)
 	{
-		vec3 toLight = -uLight[i].Normal;
-		float distance = 0.0;
-		if (int(uLight[i].Position.w) != 0)
-		{
-			toLight = uLight[i].Position.xyz - position;
-			distance = length(toLight);
-		}
-		if (distance < uLight[i].Parameters.x || int(uLight[i].Position.w) == 0)
+		bool directional = int(uLight[i].Position.w) == 0;
+		vec3 toLight = directional ? -uLight[i].Normal : uLight[i].Position.xyz - position;
+		float distance = directional ? 0.0 : length(toLight);
+		if (directional || distance < uLight[i].Parameters.x)
 		{
 			float fade = 1.0 - distance / uLight[i].Parameters.x;
-			float attenuation = int(uLight[i].Position.w) == 0 ? 1.0 : fade * fade / (1.0 + distance * distance);
+			float attenuation = directional ? 1.0 : fade * fade / (1.0 + distance * distance);
 			float lambert = max(dot(normal, normalize(toLight)), 0.0);
 			result += albedo * uLight[i].Irradiance * lambert * attenuation;
 		}
