@@ -78,8 +78,8 @@ namespace MELDEREL.Graphics
 					// No blending for the first light batch.
 					GL.Disable(EnableCap.Blend);
 
-					// Execute one pass for each light batch.
-					for (int i = 0; i < RenderLights.Count; i += MaxLightsPerBatch)
+					// Execute one pass for each light batch, and one with no lights if there are none.
+					for (int i = 0; i == 0 || i < RenderLights.Count; i += MaxLightsPerBatch)
 					{
 						UNumLights.Value = Math.Min(RenderLights.Count - i, MaxLightsPerBatch);
 

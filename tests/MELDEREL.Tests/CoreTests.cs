@@ -142,6 +142,20 @@ namespace MELDEREL.Tests
             Near(new Vector3(0, 2, 0), Vector3Helper.SphericalCoordinates(1.0f, 0.0f, 2.0f));
             Near(new Vector3(0, 0, 3), Vector3Helper.SphericalCoordinates(MathHelper.PiOver2, MathHelper.PiOver2, 3.0f));
             Near(new Vector3(-1, 0, 0), Vector3Helper.SphericalCoordinates(MathHelper.Pi, MathHelper.PiOver2, 1.0f));
+
+            // Random points lie on the whole sphere, evenly: a quarter of them above y = radius / 2.
+            var random = new Random(1);
+            var octants = new HashSet<int>();
+            int high = 0;
+            for (int i = 0; i < 4000; i++)
+            {
+                var point = Vector3Helper.SphericalRandom(2.0f, random);
+                Assert.Equal(2.0f, point.Length, 4);
+                octants.Add((point.X < 0 ? 1 : 0) + (point.Y < 0 ? 2 : 0) + (point.Z < 0 ? 4 : 0));
+                high += point.Y > 1.0f ? 1 : 0;
+            }
+            Assert.Equal(8, octants.Count);
+            Assert.InRange(high, 900, 1100);
         }
 
         [Fact]
@@ -159,6 +173,16 @@ namespace MELDEREL.Tests
             Assert.Equal(2.0f, element.Attribute("y").Value<float>(2.0f));
             Assert.True(element.Attribute("missing").Value<bool>(true));
             Assert.Equal("3", element.Attribute("z").Value("none"));
+
+            // Files write dot decimals, whatever the reader's locale.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new Vector4(0.5f, 0.25f, 1, 1), XmlHelper.GetColor(element));
+                Assert.Equal(new Vector2(1.5f, 3), element.GetVector2("x", "z"));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

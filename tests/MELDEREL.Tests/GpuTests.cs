@@ -44,6 +44,17 @@ namespace MELDEREL.Tests
             Assert.False(indices.Mapped);
             Assert.Throws<InvalidOperationException>(() => indices.Unmap());
             Assert.Throws<ArgumentOutOfRangeException>(() => indices.Map(20, 8, BufferAccessMask.MapReadBit));
+
+            // A uniform buffer places each element at its stride, as std140 pads a vec3 to 16 bytes.
+            var uniforms = new UniformBuffer<Vector3>(2, 16);
+            uniforms.SetData(0, new[] { new Vector3(1, 2, 3), new Vector3(4, 5, 6) });
+            var raw = new float[7];
+            GL.Ext.GetNamedBufferSubData(uniforms.Handle, IntPtr.Zero, (IntPtr)28, raw);
+            Assert.Equal(new[] { 1f, 2f, 3f }, raw.Take(3));
+            Assert.Equal(new[] { 4f, 5f, 6f }, raw.Skip(4));
+            var uniform = new Vector3[2];
+            uniforms.GetData(0, uniform);
+            Assert.Equal(new Vector3(4, 5, 6), uniform[1]);
         }
 
         [Fact]
@@ -60,6 +71,11 @@ namespace MELDEREL.Tests
             Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(3, 1).ToArgb());
             Assert.Throws<ArgumentException>(() => texture.GetImage(1));
             Assert.Throws<ArgumentException>(() => texture.SetImage(new Bitmap(2, 1), 1));
+            // Every mip level has storage at its own size.
+            var mipmapped = new Texture2D(4, 2, InternalFormat.Rgba8, 2);
+            GL.Ext.GetTextureLevelParameter(mipmapped.Handle, mipmapped.Target, 0, GetTextureParameter.TextureWidth, out int width0);
+            GL.Ext.GetTextureLevelParameter(mipmapped.Handle, mipmapped.Target, 2, GetTextureParameter.TextureWidth, out int width2);
+            Assert.Equal(new[] { 4, 1 }, new[] { width0, width2 });
 
             var framebuffer = new Framebuffer(4, 2);
             Assert.Throws<ArgumentException>(() => framebuffer.Attach(FramebufferAttachment.ColorAttachment0, new Texture2D(2, 2, InternalFormat.Rgba8, 0)));
@@ -163,6 +179,12 @@ namespace MELDEREL.Tests
             Assert.Equal(new[] { 1f, 2f, 3f, 1f }, column.Skip(12));
             GL.GetUniform(program.Handle, program.FindUniform("uCount"), out int count);
             Assert.Equal(4, count);
+
+            // A second shader of one type takes the first one's place.
+            program.Attach(new GLShader(ShaderType.VertexShader, VertexSource.Replace("1.0)", "2.0)")));
+            program.Link();
+            GL.GetProgram(program.Handle, GetProgramParameterName.AttachedShaders, out int attached);
+            Assert.Equal(2, attached);
         }
     }
 

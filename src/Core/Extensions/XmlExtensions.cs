@@ -23,9 +23,9 @@ namespace MELDEREL.Core.Extensions
 
             try
             {
-                // This uses TypeDescriptor conversion with the current culture, so for float the
-                // decimal separator depends on locale.
-                result = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromString(xelement.Value);
+                // This uses TypeDescriptor conversion with the invariant culture, so a float takes a
+                // dot decimal separator whatever the locale.
+                result = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(xelement.Value);
             }
             catch
             {
@@ -49,7 +49,7 @@ namespace MELDEREL.Core.Extensions
 
             try
             {
-                result = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromString(xattribute.Value);
+                result = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(xattribute.Value);
             }
             catch
             {

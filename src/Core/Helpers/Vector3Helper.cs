@@ -102,10 +102,9 @@ namespace MELDEREL.Core.Helpers
         /// <returns>A random point on a sphere.</returns>
         public static Vector3 SphericalRandom(float radius, Random random)
         {
-            // Each component lies in 0 to 1, so the points only fall in the positive octant. An
-            // all-zero draw normalises to NaN.
-            var randomNormale = new Vector3((float)random.NextDouble(), (float)random.NextDouble(), (float)random.NextDouble());
-            return randomNormale.Normalized() * radius;
+            // A height drawn evenly from -1 to 1 (the cosine of theta) and an even turn spread the
+            // points evenly over the whole sphere.
+            return SphericalCoordinates((float)(random.NextDouble() * 2.0 * Math.PI), (float)Math.Acos(random.NextDouble() * 2.0 - 1.0), radius);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml.Linq;
 
 using OpenTK;
@@ -27,13 +28,13 @@ namespace MELDEREL.Core.Helpers
 
         public static Vector4 GetColor(XElement element)
         {
-            // Expects "r g b" or "r g b a", separated by single spaces. A missing attribute gives
-            // an empty string, so float.Parse throws.
+            // Expects "r g b" or "r g b a", separated by single spaces, with dot decimals whatever
+            // the locale. A missing attribute gives an empty string, so float.Parse throws.
             var split = element.Attribute("value").Value().Split(' ');
             return new Vector4(
-                float.Parse(split[0]),
-                float.Parse(split[1]),
-                float.Parse(split[2]), split.Length == 4 ? float.Parse(split[3]) : 1f
+                float.Parse(split[0], CultureInfo.InvariantCulture),
+                float.Parse(split[1], CultureInfo.InvariantCulture),
+                float.Parse(split[2], CultureInfo.InvariantCulture), split.Length == 4 ? float.Parse(split[3], CultureInfo.InvariantCulture) : 1f
             );
         }
     }

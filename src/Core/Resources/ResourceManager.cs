@@ -58,13 +58,14 @@ namespace MELDEREL.Core.Resources
       // Dispose all resources
       foreach (ResourceTracker tracker in this.ResourcesByName.Values)
       {
-        // Disposes every tracked resource no matter what its count is. Only the by-name index is
-        // cleared afterwards.
+        // Disposes every tracked resource no matter what its count is. Both indexes are cleared
+        // afterwards.
         tracker.Resource.Dispose(true);
       }
 
-      // Clear the dictionary
+      // Clear the dictionaries
       this.ResourcesByName.Clear();
+      this.ResourcesByRef.Clear();
     }
 
     /// <summary>

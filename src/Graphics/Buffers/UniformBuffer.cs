@@ -43,8 +43,8 @@ namespace MELDEREL.Graphics.Buffers
       if (count <= 0) { throw new ArgumentOutOfRangeException("count"); }
 
       this.Count = count;
-      // The stride may be larger than the element size, to meet alignment rules, but SetData and
-      // GetData copy tightly packed elements.
+      // The stride may be larger than the element size, to meet alignment rules; SetData and
+      // GetData place each element at its stride.
       this.Stride = stride;
     }
 
@@ -71,8 +71,13 @@ namespace MELDEREL.Graphics.Buffers
       if (index < 0 || index >= this.Count) { throw new ArgumentException("index"); }
 
       // The byte offset is the stride times the index, for example index 3 at stride 64 gives byte
-      // 192. The whole array is then read from that offset.
-      this.GetRawData<T>(this.Stride * index, data);
+      // 192. Each element is then read from its own stride.
+      var item = new T[1];
+      for (int i = 0; i < data.Length; i++)
+      {
+        this.GetRawData<T>(this.Stride * (index + i), item);
+        data[i] = item[0];
+      }
     }
 
     /// <summary>
@@ -85,7 +90,7 @@ namespace MELDEREL.Graphics.Buffers
 
       // The data runs from the index onwards. Writes past the end are rejected by the base class,
       // not by this method.
-      this.SetRawData<T>(this.Stride * index, data);
+      this.SetRawStreamData<T>(this.Stride * index, this.Stride, data);
     }
   }
 }

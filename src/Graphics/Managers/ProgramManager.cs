@@ -18,7 +18,7 @@ namespace MELDEREL.Graphics.Managers {
         /// Captures the path between quotes or angle brackets in #include "x" or #include
         /// &lt;x&gt;.
         /// </summary>
-        private const string RegexInclude = @"\#include\s+[""<]([^"">]+)*["">]";
+        private const string RegexInclude = @"\#include\s+[""<]([^"">]+)["">]";
 
         /// <summary>
         /// Loads an UberProgram from a file.

@@ -37,7 +37,7 @@ namespace MELDEREL.Graphics.Managers
         private Texture2D LoadTexture2D(string fileName)
         {
             // The file is decoded by System.Drawing, and the texture takes the image's own size.
-            var bitmap = new System.Drawing.Bitmap(fileName);
+            using var bitmap = new System.Drawing.Bitmap(fileName);
             // The texture is created with 0 as the mip count, so GetImage and SetImage accept only
             // level 0.
             var texture = new Texture2D(bitmap.Width, bitmap.Height, InternalFormat.Rgba8, 0);

@@ -96,8 +96,9 @@ namespace MELDEREL.Graphics.Shaders
         /// <param name="shader">Current Shader to attach to this Program. Any other Shader of the same type will be overriten in this Program.</param>
         public void Attach(Shader shader)
         {
-            // Attaching a second shader of the same type replaces only the local slot. The earlier
-            // shader stays attached on the GPU side, because nothing detaches it here.
+            // Attaching a second shader of the same type detaches the earlier one first.
+            Shader earlier = this.FindAttachment(shader.Type);
+            if (earlier != null) { this.Detach(earlier); }
             GL.AttachShader(this.Handle, shader.Handle);
             // The indexer adds the key or overwrites it, so a repeated type never throws.
             this.shaders[shader.Type] = shader;

@@ -134,8 +134,8 @@ namespace MELDEREL.Graphics.Shaders
 		{
 			// Each option is on/off - as 0/1 - so n options give 2^n variants,
 			// and the bits of the variant index tell which options it contains.
-			for (int i = 0; i < (1 << Options.Count); i++)
-				Generate(i);
+			for (long i = 0; i < (1L << Options.Count); i++)
+				Generate((int)i);
 
 			Changed = false;
 		}
@@ -166,12 +166,12 @@ namespace MELDEREL.Graphics.Shaders
 					var version = source.StartsWith("#version") ? source.Substring(0, source.IndexOf('\n') + 1) : "";
 					var code = version + optionsBlock + TypeToMacroBlock(type) + source.Substring(version.Length);
 					var shader = new Shader(type, code);
+					shaders.Add(shader);
 
 					if (!shader.IsCompiled)
 						throw new GraphicsException("Unable to compile shader: " + shader.InfoLog);
 
 					program.Attach(shader);
-					shaders.Add(shader);
 				}
 
 				program.Link();

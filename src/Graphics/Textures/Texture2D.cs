@@ -42,10 +42,11 @@ namespace MELDEREL.Graphics.Textures
             this.MagFilter = TextureMagFilter.Linear;
             this.MinFilter = TextureMinFilter.Linear;
 
-            // The NumMipMaps value is passed as the level argument, and IntPtr.Zero allocates
-            // storage without uploading pixel data.
-            GL.Ext.TextureImage2D(this.Handle, this.Target, this.NumMipMaps, (int)this.Format, this.Width, this.Height,
-                0, allocPixelFormat, alloxPixelType, IntPtr.Zero);
+            // Each level from 0 to NumMipMaps gets storage at its shifted size, and IntPtr.Zero
+            // allocates storage without uploading pixel data.
+            for (int level = 0; level <= this.NumMipMaps; level++)
+                GL.Ext.TextureImage2D(this.Handle, this.Target, level, (int)this.Format, this.Width >> level, this.Height >> level,
+                    0, allocPixelFormat, alloxPixelType, IntPtr.Zero);
         }
 
         /// <summary>
