@@ -65,8 +65,7 @@ namespace MELDEREL.Tests
             var uber = new UberProgram();
             uber.SetOption("RED");
             uber.SetOption("GREEN");
-            uber.SetShaderSource(ShaderType.VertexShader,
-                "#version 440\nlayout(location = 0) in vec3 aPosition;\nvoid main() { gl_Position = vec4(aPosition, 1.0); }\n");
+            uber.SetShaderSource(ShaderType.VertexShader, GpuTests.VertexSource);
             uber.SetShaderSource(ShaderType.FragmentShader, "#version 440\n#ifndef SHADER_FRAGMENT\n#error\n#endif\n" +
                 "uniform float uRed;\nuniform float uGreen;\nout vec4 oColor;\nvoid main() {\noColor = vec4(0.0);\n" +
                 "#ifdef OPTION_RED\noColor.r = uRed;\n#endif\n#ifdef OPTION_GREEN\noColor.g = uGreen;\n#endif\n}\n");

@@ -140,7 +140,7 @@ namespace MELDEREL.Tests
             Assert.Throws<InvalidOperationException>(() => GraphicsState.BindFramebuffer(empty));
         }
 
-        const string VertexSource = "#version 440\nlayout(location = 0) in vec3 aPosition;\nvoid main() { gl_Position = vec4(aPosition, 1.0); }\n";
+        internal const string VertexSource = "#version 440\nlayout(location = 0) in vec3 aPosition;\nvoid main() { gl_Position = vec4(aPosition, 1.0); }\n";
 
         [Fact]
         public void ShadersReportTheirLogsAndProgramsTakeUniforms()
