@@ -37,15 +37,15 @@ namespace MELDEREL.Graphics
             Textures.BasePath = "Resources/Textures/";
         }
 
-        public static bool Register( GraphicsResource T )
+        public static bool Register( GraphicsResource resource )
         {
             // Returns false if the resource is already registered.
-            return Resources.Add( T );
+            return Resources.Add( resource );
         }
 
-        public static bool Unregister( GraphicsResource T )
+        public static bool Unregister( GraphicsResource resource )
         {
-            return Resources.Remove( T );
+            return Resources.Remove( resource );
         }
 
         public static void Dispose()

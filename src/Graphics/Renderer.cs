@@ -281,24 +281,24 @@ namespace MELDEREL.Graphics
             };
         }
         /// <summary>
-        /// l indexes RenderLights and s is the shader slot, from 0 to MaxLightsPerBatch - 1. The
-        /// caller maps the culled lights onto slots in batches.
+        /// lightIndex indexes RenderLights and slot is the shader slot, from 0 to
+        /// MaxLightsPerBatch - 1. The caller maps the culled lights onto slots in batches.
         /// </summary>
-        public void LightBind(int l, int s)
+        public void LightBind(int lightIndex, int slot)
         {
-            ULight[s].Position.Value = RenderLights[l].Position;
-            ULight[s].Normal.Value = RenderLights[l].Normal;
-            ULight[s].Tangent.Value = RenderLights[l].Tangent;
-            ULight[s].Irradiance.Value = RenderLights[l].Irradiance;
-            ULight[s].Parameters.Value = RenderLights[l].Parameters;
+            ULight[slot].Position.Value = RenderLights[lightIndex].Position;
+            ULight[slot].Normal.Value = RenderLights[lightIndex].Normal;
+            ULight[slot].Tangent.Value = RenderLights[lightIndex].Tangent;
+            ULight[slot].Irradiance.Value = RenderLights[lightIndex].Irradiance;
+            ULight[slot].Parameters.Value = RenderLights[lightIndex].Parameters;
         }
-        public void LightUnbind(int s)
+        public void LightUnbind(int slot)
         {
-            ULight[s].Position.Value = Vector4.Zero;
-            ULight[s].Normal.Value = Vector3.Zero;
-            ULight[s].Tangent.Value = Vector3.Zero;
-            ULight[s].Irradiance.Value = Vector3.Zero;
-            ULight[s].Parameters.Value = Vector4.Zero;
+            ULight[slot].Position.Value = Vector4.Zero;
+            ULight[slot].Normal.Value = Vector3.Zero;
+            ULight[slot].Tangent.Value = Vector3.Zero;
+            ULight[slot].Irradiance.Value = Vector3.Zero;
+            ULight[slot].Parameters.Value = Vector4.Zero;
         }
 
         public void EntityCull()
@@ -324,12 +324,12 @@ namespace MELDEREL.Graphics
                 }
             }
         }
-        public void EntityBind(int e)
+        public void EntityBind(int entityIndex)
         {
-            UScene.Model.Value = RenderEntities[e].ModelMatrix;
-            UScene.ModelView.Value = RenderEntities[e].ModelViewMatrix;
-            UScene.ModelViewProj.Value = RenderEntities[e].ModelViewProjMatrix;
-            UScene.Normal.Value = RenderEntities[e].NormalMatrix;
+            UScene.Model.Value = RenderEntities[entityIndex].ModelMatrix;
+            UScene.ModelView.Value = RenderEntities[entityIndex].ModelViewMatrix;
+            UScene.ModelViewProj.Value = RenderEntities[entityIndex].ModelViewProjMatrix;
+            UScene.Normal.Value = RenderEntities[entityIndex].NormalMatrix;
         }
         /// <summary>
         /// Falls back to an identity model, so the model-dependent uniforms equal the camera-only

@@ -38,9 +38,9 @@ namespace MELDEREL.Graphics.Managers
             int i = this.Find(width, height, format);
             if (i != -1)
             {
-                var fb = this.Instances[i].Colorbuffer;
+                var colorbuffer = this.Instances[i].Colorbuffer;
                 this.Instances.RemoveAt(i);
-                return fb;
+                return colorbuffer;
             }
             return new Colorbuffer(width, height, format);
         }

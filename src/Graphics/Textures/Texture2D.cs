@@ -26,8 +26,8 @@ namespace MELDEREL.Graphics.Textures
         /// <param name="format">Storage Format of this texture in memory.</param>
         /// <param name="numMipMaps">Number of Mipmaps in this texture in memory.</param>
         /// <param name="allocPixelFormat">Initial data pixel format.</param>
-        /// <param name="alloxPixelType">Initial data byte type.</param>
-        public Texture2D(int width, int height, InternalFormat format, int numMipMaps, PixelFormat allocPixelFormat = OpenTK.Graphics.OpenGL.PixelFormat.Rgba, PixelType alloxPixelType = PixelType.Byte)
+        /// <param name="allocPixelType">Initial data byte type.</param>
+        public Texture2D(int width, int height, InternalFormat format, int numMipMaps, PixelFormat allocPixelFormat = OpenTK.Graphics.OpenGL.PixelFormat.Rgba, PixelType allocPixelType = PixelType.Byte)
             : base(format, TextureTarget.Texture2D, numMipMaps)
         {
             // The size is stored first because the TextureImage2D call below reads Width and
@@ -46,7 +46,7 @@ namespace MELDEREL.Graphics.Textures
             // allocates storage without uploading pixel data.
             for (int level = 0; level <= this.NumMipMaps; level++)
                 GL.Ext.TextureImage2D(this.Handle, this.Target, level, (int)this.Format, this.Width >> level, this.Height >> level,
-                    0, allocPixelFormat, alloxPixelType, IntPtr.Zero);
+                    0, allocPixelFormat, allocPixelType, IntPtr.Zero);
         }
 
         /// <summary>

@@ -84,10 +84,10 @@ namespace MELDEREL.Graphics.Vertices
             return FormatCache[typeof(T)];
         }
 
-        public static VertexFormat FromType(Type T)
+        public static VertexFormat FromType(Type type)
         {
-            if (T == null) { throw new ArgumentNullException("T"); }
-            return FormatCache[T];
+            if (type == null) { throw new ArgumentNullException("type"); }
+            return FormatCache[type];
         }
 
         public bool ContainsSemantics(VertexSemantics semantics)
