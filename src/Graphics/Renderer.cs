@@ -318,7 +318,7 @@ namespace MELDEREL.Graphics
                     renderEntity.ModelViewProjMatrix = renderEntity.ModelViewMatrix * UScene.Proj.Value;
                     // Built from rotations only, so any scale in the entity transform does not
                     // reach the normal matrix.
-                    renderEntity.NormalMatrix = Matrix3.CreateFromQuaternion((UScene.ViewNormalQ * entity.Transform.Rotation));
+                    renderEntity.NormalMatrix = Matrix3.CreateFromQuaternion(UScene.ViewNormalQ * entity.Transform.Rotation);
                     renderEntity.BoundingSphere = entity.BoundingSphere;
                     RenderEntities.Add(renderEntity);
                 }

@@ -110,9 +110,8 @@ namespace MELDEREL.Graphics.Shaders
         /// <param name="shader">Diferrent Shader to detach from this Program. The Shader type must match at least one of the Shaders currently attached to this Program.</param>
         public void Detach(Shader shader)
         {
-            // The object casts force reference equality. A different Shader instance of the same
-            // type leaves the program unchanged.
-            if ((object)this.FindAttachment(shader.Type) == (object)shader)
+            // A different Shader instance of the same type leaves the program unchanged.
+            if (this.FindAttachment(shader.Type) == shader)
             {
                 GL.DetachShader(this.Handle, shader.Handle);
                 // The key is kept with a null value rather than removed, so later lookups of this
@@ -173,7 +172,7 @@ namespace MELDEREL.Graphics.Shaders
             // If linking fails, the driver's info log becomes the exception message.
             if (!this.IsLinked)
             {
-                throw new OpenTK.GraphicsException(this.InfoLog);
+                throw new GraphicsException(this.InfoLog);
             }
         }
 
@@ -390,7 +389,7 @@ namespace MELDEREL.Graphics.Shaders
         {
             if (location != -1)
             {
-                OpenTK.Graphics.OpenGL.GL.Ext.ProgramUniform2(this.Handle, location, value.X, value.Y);
+                GL.Ext.ProgramUniform2(this.Handle, location, value.X, value.Y);
             }
         }
         /// <summary>
@@ -403,7 +402,7 @@ namespace MELDEREL.Graphics.Shaders
         {
             if (location != -1)
             {
-                OpenTK.Graphics.OpenGL.GL.Ext.ProgramUniform3(this.Handle, location, value.X, value.Y, value.Z);
+                GL.Ext.ProgramUniform3(this.Handle, location, value.X, value.Y, value.Z);
             }
         }
         /// <summary>
@@ -416,7 +415,7 @@ namespace MELDEREL.Graphics.Shaders
         {
             if (location != -1)
             {
-                OpenTK.Graphics.OpenGL.GL.Ext.ProgramUniform4(this.Handle, location, value.X, value.Y, value.Z, value.W);
+                GL.Ext.ProgramUniform4(this.Handle, location, value.X, value.Y, value.Z, value.W);
             }
         }
 

@@ -68,14 +68,14 @@ namespace MELDEREL.Graphics.Textures
                 throw new ArgumentException( "texture" );
             }
             // Attaching the same texture again returns early and skips the GL call.
-            if ( Attachments[attachment] == (object)texture ) {
+            if ( Attachments[attachment] == texture ) {
                 return;
             }
             Attachments[attachment] = texture;
             GL.Ext.NamedFramebufferTexture2D( Handle, attachment, texture.Target, texture.Handle, 0 );
         }
 
-        public void Dettach( FramebufferAttachment attachment )
+        public void Detach( FramebufferAttachment attachment )
         {
             if ( Attachments[attachment] == null ) {
                 return;

@@ -27,7 +27,7 @@ namespace MELDEREL.Graphics.Textures
         /// <param name="numMipMaps">Number of Mipmaps in this texture in memory.</param>
         /// <param name="allocPixelFormat">Initial data pixel format.</param>
         /// <param name="allocPixelType">Initial data byte type.</param>
-        public Texture2D(int width, int height, InternalFormat format, int numMipMaps, PixelFormat allocPixelFormat = OpenTK.Graphics.OpenGL.PixelFormat.Rgba, PixelType allocPixelType = PixelType.Byte)
+        public Texture2D(int width, int height, InternalFormat format, int numMipMaps, PixelFormat allocPixelFormat = PixelFormat.Rgba, PixelType allocPixelType = PixelType.Byte)
             : base(format, TextureTarget.Texture2D, numMipMaps)
         {
             // The size is stored first because the TextureImage2D call below reads Width and
@@ -90,7 +90,7 @@ namespace MELDEREL.Graphics.Textures
             // The GL Bgra format with UnsignedByte matches the byte layout of Format32bppArgb, so
             // the pixels copy straight into the bitmap.
             var data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            GetImage(OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, data.Scan0, level);
+            GetImage(PixelFormat.Bgra, PixelType.UnsignedByte, data.Scan0, level);
             // UnlockBits must run before RotateFlip, because the bitmap stays locked until then.
             bitmap.UnlockBits(data);
 
@@ -136,7 +136,7 @@ namespace MELDEREL.Graphics.Textures
 
             // Copy bitmap into texture
             var data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            SetImage(OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, data.Scan0, level);
+            SetImage(PixelFormat.Bgra, PixelType.UnsignedByte, data.Scan0, level);
             // Unlike GetImage, no vertical flip is applied before the upload.
             bitmap.UnlockBits(data);
         }

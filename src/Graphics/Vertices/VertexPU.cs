@@ -30,31 +30,31 @@ namespace MELDEREL.Graphics.Vertices
         /// <summary>
         /// Position of this vertex in local space.
         /// </summary>
-        public OpenTK.Vector3 Position { get { return this.position; } set { this.position = value; } }
+        public Vector3 Position { get { return this.position; } set { this.position = value; } }
 
         /// <summary>
         /// Normal of this vertex in local space.
         /// Not supported by this VertexType. A runtime exception will be trown.
         /// </summary>
-        public OpenTK.Vector3 Normal { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+        public Vector3 Normal { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
 
         /// <summary>
         /// Normalized vector representing the tangent of the surface at this vertex, and the 
         /// direction of the 'U' texture axis. The final W component is used by the hardware bitangnet calculations.
         /// Not supported by this VertexType. A runtime exception will be trown.
         /// </summary>
-        public OpenTK.Vector4 Tangent { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+        public Vector4 Tangent { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
 
         /// <summary>
         /// Surface 2D texture coordinates for this vertex.
         /// </summary>
-        public OpenTK.Vector2 TexCoords { get { return this.texCoords; } set { this.texCoords = value; } }
+        public Vector2 TexCoords { get { return this.texCoords; } set { this.texCoords = value; } }
 
         /// <summary>
         /// RGBA color values of this vertex. Each channel goes from [0 - 1] where 1 represents the color as the most luminant color represented in a 32bit back buffer.
         /// Not supported by this VertexType. A runtime exception will be trown.
         /// </summary>
-        public OpenTK.Vector4 Color { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
+        public Vector4 Color { get { throw new NotImplementedException(); } set { throw new NotImplementedException(); } }
 
 
         public VertexPU(Vector3 position, Vector2 texCoords)
